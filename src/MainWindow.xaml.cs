@@ -25,7 +25,6 @@ namespace LorriFen
     public partial class MainWindow : System.Windows.Window
     {
         string[] settings;
-        public MainWindow myMainWindow;
 
         public readonly BoardRenderer Board = new BoardRenderer();
 

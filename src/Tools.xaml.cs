@@ -23,7 +23,6 @@ using System.Management;
 using System.Linq;
 using System.Text;
 using LorriFen;
-using LorriFen.Rendering;
 
 namespace LorriFen
 {
@@ -585,7 +584,7 @@ namespace LorriFen
             SaveState();
         }
         //---
-        private static string PickPngFile()
+        internal static string PickPngFile()
         {
             OpenFileDialog file = new OpenFileDialog();
             file.Filter = "Image files (*.png)|*.png";
