@@ -131,6 +131,56 @@ namespace LorriFen
             }
         }
 
+        /// <summary>One frame of the board: the 192 x 128 design scaled to the surface.</summary>
+        public void Paint(SKCanvas canvas, int width, int height)
+        {
+            double now = time.Elapsed.TotalSeconds;
+            var snap = MatchState.Clock.GetSnapshot();
+            float cx = DesignWidth / 2;
+
+            canvas.Save();
+            canvas.Scale(width / DesignWidth, height / DesignHeight);
+
+            DrawLogo(canvas, leagueLogo, SKRect.Create(cx - 16, 28, 32, 32));
+            DrawLogo(canvas, logo1, SKRect.Create(4, 26, 36, 36));
+            DrawLogo(canvas, logo2, SKRect.Create(DesignWidth - 40, 26, 36, 36));
+
+            DrawTeamName(canvas, MatchState.Team1Name, cx / 2, 0, 24);
+            DrawTeamName(canvas, MatchState.Team2Name, cx * 3 / 2, 0, 24);
+
+            DrawScore(canvas, MatchState.Score1.ToString(), cx - 20, 44, true, (now - popStart1) / PopDuration);
+            DrawScore(canvas, MatchState.Score2.ToString(), cx + 20, 44, false, (now - popStart2) / PopDuration);
+
+            using (var paint = NewTextPaint(NarrowBold, 14, TextColor))
+            {
+                string main = MatchClock.Format(snap.Main);
+                DrawTextCentered(canvas, main, cx, 78, paint);
+                if (snap.InAddedTime)
+                {
+                    float x = cx + paint.MeasureText(main) / 2 + 2;
+                    paint.TextSize = 10;
+                    paint.Color = AddedColor.WithAlpha(
+                        (byte)(255 * Clamp01((now - addedSince) / AddedFadeDuration)));
+                    DrawTextShadowed(canvas, "+" + MatchClock.Format(snap.Added), x,
+                                     BaselineForCenter(paint, 78), paint);
+                }
+            }
+
+            DrawGoals(canvas, MatchState.Goals1, 4, 88);
+            DrawGoals(canvas, MatchState.Goals2, cx + 4, 88);
+
+            if (MatchState.PenaltiesActive)
+            {
+                double pop = (now - penaltyPopStart) / PenaltyPopDuration;
+                DrawPenaltyKicks(canvas, MatchState.Penalties1, 22, 68, penaltyPopTeam == 1 ? pop : -1);
+                DrawPenaltyKicks(canvas, MatchState.Penalties2, DesignWidth - 22, 68,
+                                 penaltyPopTeam == 2 ? pop : -1);
+            }
+
+            DrawGoalOverlay(canvas, now - goalStart, DesignWidth, DesignHeight);
+            canvas.Restore();
+        }
+
         /// <summary>True when something visibly changed since the last draw.</summary>
         public bool NeedsRedraw()
         {
