@@ -4,7 +4,6 @@
  * %APPDATA%\Scoreboard\Teams\<ID>.xml, the file name being the team's ID.
  */
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -24,8 +23,6 @@ namespace LorriFen
         {
             InitializeComponent();
             this.team = team;
-            if (team.MainPlayers == null) team.MainPlayers = new List<Tools.Player>();
-            if (team.AdditionalPlayers == null) team.AdditionalPlayers = new List<Tools.Player>();
             txtName.Text = team.Name;
             gridMainPlayers.ItemsSource = team.MainPlayers;
             gridAdditionalPlayers.ItemsSource = team.AdditionalPlayers;
