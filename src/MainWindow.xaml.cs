@@ -77,10 +77,10 @@ namespace LorriFen
             // WorkArea leaves out the taskbar, so the Tools window sits just above it.
             double screenWidth = SystemParameters.WorkArea.Width;
             double screenHeight = SystemParameters.WorkArea.Height;
-            // Subtracting the Tools window's own size places its bottom-right corner on the work
-            // area's corner.
-            myTools.Top = screenHeight - myTools.Height;
-            myTools.Left = screenWidth - myTools.Width;
+            // The work area's origin plus its size, less the Tools window's own size, places its
+            // bottom-right corner on the work area's corner wherever the taskbar is docked.
+            myTools.Top = SystemParameters.WorkArea.Top + screenHeight - myTools.Height;
+            myTools.Left = SystemParameters.WorkArea.Left + screenWidth - myTools.Width;
             if (!Debugger.IsAttached)
             {
                 myTools.Topmost = true;

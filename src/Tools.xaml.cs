@@ -781,10 +781,10 @@ namespace LorriFen
             double WindowWidth = SystemParameters.WorkArea.Width;
             double WindowHeight = SystemParameters.WorkArea.Height;
             //---
-            teamDetails.Top = WindowHeight - teamDetails.Height;
+            teamDetails.Top = SystemParameters.WorkArea.Top + WindowHeight - teamDetails.Height;
             // The editor window opens modal and on top at the bottom-right corner of the work
             // area.
-            teamDetails.Left = WindowWidth - teamDetails.Width;
+            teamDetails.Left = SystemParameters.WorkArea.Left + WindowWidth - teamDetails.Width;
             teamDetails.Topmost = true;
             teamDetails.ShowDialog();
             //---
@@ -827,8 +827,8 @@ namespace LorriFen
                 double WindowWidth = SystemParameters.WorkArea.Width;
                 double WindowHeight = SystemParameters.WorkArea.Height;
                 //---
-                teamDetails.Top = WindowHeight - teamDetails.Height;
-                teamDetails.Left = WindowWidth - teamDetails.Width;
+                teamDetails.Top = SystemParameters.WorkArea.Top + WindowHeight - teamDetails.Height;
+                teamDetails.Left = SystemParameters.WorkArea.Left + WindowWidth - teamDetails.Width;
                 teamDetails.Topmost = true;
                 teamDetails.ShowDialog();
                 //---
