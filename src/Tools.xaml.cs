@@ -260,8 +260,11 @@ namespace LorriFen
                 ShortTeam tm = new ShortTeam();
                 XmlSerializer deserializer = new XmlSerializer(typeof(ShortTeam));
                 StreamReader file = new System.IO.StreamReader(team);
-                tm = (ShortTeam)deserializer.Deserialize(file);
-                file.Close();
+                // A file that is not a team document is left out of the list; the reader is
+                // closed either way.
+                try { tm = (ShortTeam)deserializer.Deserialize(file); }
+                catch (InvalidOperationException) { continue; }
+                finally { file.Close(); }
                 //---
                 tmlst.Add(tm);
                 //---
