@@ -462,6 +462,7 @@ namespace LorriFen
         {
             RadioButton rb = (RadioButton)sender;
             SetBackground(new Uri(rb.Content.ToString(), UriKind.Relative));
+            SaveState();
         }
         //---
         //-------- scoreboard control ---------
@@ -652,6 +653,7 @@ namespace LorriFen
                 // An absolute file Uri. SetBackground picks video or image by the extension, so
                 // both filter choices work.
                 SetBackground(new Uri(file.FileName));
+                SaveState();
             }
         }
         //---
