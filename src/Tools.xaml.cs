@@ -319,6 +319,10 @@ namespace LorriFen
                 newBackground = brush;
             }
 
+            // A video background that is replaced is stopped and closed, so it no longer decodes.
+            // Close is refused while a clock drives the player, so the clock is detached first.
+            MediaPlayer previous = ((mainwind.Background as DrawingBrush)?.Drawing as VideoDrawing)?.Player;
+            if (previous != null) { previous.Clock.Controller.Stop(); previous.Clock = null; previous.Close(); }
             mainwind.Background = newBackground;
         }
         //--------- timing controls ---------
