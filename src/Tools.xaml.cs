@@ -217,7 +217,7 @@ namespace LorriFen
 
             // The tick only repaints and enforces the unregistered limit. The clock keeps its own
             // time, so the 200 ms interval affects only how often the box refreshes.
-            timerClock.Tick += new EventHandler(tt_Tick);
+            timerClock.Tick += timerClock_Tick;
             timerClock.Interval = TimeSpan.FromMilliseconds(200);
 
             // Pushes what the XAML defaults show into MatchState and the board, so the display
@@ -388,7 +388,7 @@ namespace LorriFen
             return true;
         }
         //---
-        void tt_Tick(object sender, EventArgs e)
+        void timerClock_Tick(object sender, EventArgs e)
         {
             // The repaint comes first, so the box already shows the last value when the limit
             // below stops the clock.
