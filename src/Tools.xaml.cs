@@ -301,11 +301,8 @@ namespace LorriFen
             if (file.OriginalString.EndsWith("mp4", StringComparison.OrdinalIgnoreCase))
             {
                 MediaTimeline timeline = new MediaTimeline(file) { RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever };
-                // This local is the media playback clock of the timeline, not the match clock held
-                // in the field of the same name.
-                MediaClock clock = timeline.CreateClock();
                 MediaPlayer player = new MediaPlayer();
-                player.Clock = clock;
+                player.Clock = timeline.CreateClock();
                 // The video is drawn into a rectangle sized to the main window at the time of the
                 // call.
                 DrawingBrush brush = new DrawingBrush(new VideoDrawing() { Rect = new System.Windows.Rect(0, 0, mainwind.Width, mainwind.Height), Player = player });
