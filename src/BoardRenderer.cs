@@ -400,7 +400,7 @@ namespace LorriFen
 
             // overlay alpha envelope: fade in, hold, fade out
             float fade = t < 0.25 ? (float)(t / 0.25)
-                       : t > 3.5 ? (float)((4.0 - t) / 0.5) : 1f;
+                       : t > 3.5 ? (float)((GoalDuration - t) / 0.5) : 1f;
 
             float cx = dw / 2, cy = dh * 0.42f;
 
@@ -418,9 +418,8 @@ namespace LorriFen
                 using (var piece = new SKPaint { IsAntialias = true })
                 {
                     float a = fade * Clamp01(1 - dt0 / 3.4);
-                    foreach (var p0 in particles)
+                    foreach (var p in particles)
                     {
-                        var p = p0;
                         float x = cx + p.Vx * dt0;
                         float y = cy + p.Vy * dt0 + 35 * dt0 * dt0; // gravity on y only
                         piece.Color = p.Color.WithAlpha((byte)(255 * a));
